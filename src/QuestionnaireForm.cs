@@ -70,8 +70,9 @@ namespace UniExpComponents
                         Value = c.Text;
                     else if (((RadioButton)c).Checked)
                     {
-                        Value = (Answers[i].Controls.IndexOf(c) + 1).ToString();
-                        Score += Answers[i].Controls.IndexOf(c) + 1;
+                        int Chosen = Answers[i].Controls.IndexOf(c) + 1;
+                        Value = Chosen.ToString();
+                        Score += Chosen;
                     }
                 Pairs.Add(Questionnaire.Questions[i]["Variable"] + ":" + Value);
                 Row.Add(Value);

@@ -64,9 +64,12 @@ namespace UniExpComponents.Tests
         [Fact]
         public void ActionWithoutCommandSendsNothing()
         {
-            Assert.Equal("", c.PerformAction("Duration:1"));
             c.PerformAction("ActionCommand:Delay;Duration:0");
-            Assert.Contains("started action: ActionCommand:Delay", Received.ReadLine());
+            Assert.Equal("", c.PerformAction("Duration:0"));
+            c.PerformAction("ActionCommand:Delay;Duration:0;ActionID:Y");
+            for (int i = 0; i < 3; i++)
+                Received.ReadLine();
+            Assert.EndsWith("started action: ActionCommand:Delay;Duration:0;ActionID:Y", Received.ReadLine());
         }
     }
 }
