@@ -16,6 +16,7 @@ namespace UniExpComponents
         public int FontSize = 12;
         public int LayoutWidth = 600;
         public int LeftMargin = 20;
+        public int RightMargin = 0;
         public int LineSpacing = 10;
         public string Result = "";
         public string Answer = "";
@@ -34,6 +35,7 @@ namespace UniExpComponents
             base.OnLoad(e);
             Font = new Font(FontName, FontSize);
             Text = Questionnaire.Name;
+            AutoScrollMargin = new Size(RightMargin, 0);
             int Top = LineSpacing;
             foreach (Dictionary<string, string> Q in Questionnaire.Questions)
             {

@@ -83,8 +83,10 @@ namespace UniExpComponents
             {
                 case "Delay":
                     if (ActionParams.ContainsKey("Duration"))
+                    {
                         Thread.Sleep((int)(Convert.ToDouble(ActionParams["Duration"]) * 1000.0));
-                    Result = "Delayed by " + ActionParams["Duration"];
+                        Result = "Delayed by " + ActionParams["Duration"];
+                    }
                     break;
                 case "LaunchQuestionnaire":
                     if (ActionParams.ContainsKey("Source"))
@@ -154,7 +156,7 @@ namespace UniExpComponents
                                 if (FileToStart.Contains("exe "))
                                 {
                                     Arguments = FileToStart.Substring(FileToStart.IndexOf("exe ") + "exe ".Length);
-                                    FileToStart = FileToStart.Substring(0, FileToStart.IndexOf(Arguments));
+                                    FileToStart = FileToStart.Substring(0, FileToStart.IndexOf("exe ") + "exe ".Length);
                                 }
                                 FileToStart = FileToStart.Trim();
 
@@ -171,7 +173,8 @@ namespace UniExpComponents
                                     MessageBox.Show(exc.Message + ": " + ActionParams["Source"], "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 }
                                 if (p != null)
-                                    p.WaitForExit();
+                                    using (p)
+                                        p.WaitForExit();
                             }
                             catch (ArgumentException exc)
                             {
@@ -180,7 +183,7 @@ namespace UniExpComponents
                         else
                             try
                             {
-                                Process.Start(ActionParams["Source"]);
+                                Process.Start(ActionParams["Source"])?.Dispose();
                             }
                             catch (Win32Exception exc)  // error accessing the source
                             {
@@ -285,12 +288,12 @@ namespace UniExpComponents
                 {
                     case '<':
                         s = s.Substring(1);
-                        while (Convert.ToDouble(GlobalVariables[k]) >= Convert.ToDouble(s))
+                        while ((Convert.ToDouble(GlobalVariables[k]) >= Convert.ToDouble(s)) && !StopAll)
                             Thread.Sleep(100);
                         break;
                     case '>':
                         s = s.Substring(1);
-                        while (Convert.ToDouble(GlobalVariables[k]) <= Convert.ToDouble(s))
+                        while ((Convert.ToDouble(GlobalVariables[k]) <= Convert.ToDouble(s)) && !StopAll)
                             Thread.Sleep(100);
                         break;
                     case '=':
@@ -298,12 +301,17 @@ namespace UniExpComponents
                         {
                             if (Condition[k].IndexOf("=") == 0)
                                 s = Condition[k].Substring(1);
-                            while (GlobalVariables[k] != s)
+                            while ((GlobalVariables[k] != s) && !StopAll)
                                 Thread.Sleep(100);
                             break;
                         }
                 }
             }
+        }
+
+        private bool StopAll
+        {
+            get { return GlobalVariables.ContainsKey("StopAll") && (GlobalVariables["StopAll"] == "Yes"); }
         }
 
         public string LaunchQuestionnaire(string QuestionnaireFileName)
@@ -351,7 +359,7 @@ namespace UniExpComponents
             if (ActionParams.ContainsKey("LeftMargin"))
                 qf.LeftMargin = Convert.ToInt32(ActionParams["LeftMargin"]);
             if (ActionParams.ContainsKey("RightMargin"))
-                qf.LayoutWidth = Convert.ToInt32(ActionParams["RightMargin"]);
+                qf.RightMargin = Convert.ToInt32(ActionParams["RightMargin"]);
             if (ActionParams.ContainsKey("LineSpacing"))
                 qf.LineSpacing = Convert.ToInt32(ActionParams["LineSpacing"]);
         

@@ -46,9 +46,9 @@ namespace UniExpComponents.Tests
             string Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Dir);
             string Program = Path.Combine(Dir, "run.exe"), Output = Path.Combine(Dir, "out.txt");
-            File.WriteAllText(Program, "#!/bin/sh\nsleep 0.3\necho done > \"$1\"\n");
+            File.WriteAllText(Program, "#!/bin/sh\nsleep 0.3\necho done > \"$1/out.txt\"\n");
             Process.Start("chmod", "+x " + Program).WaitForExit();
-            c.PerformAction("ActionCommand:RunProgram;Source:" + Program + " " + Output + ";WaitForExit:Yes");
+            c.PerformAction("ActionCommand:RunProgram;Source:" + Program + " " + Dir + ";WaitForExit:Yes");
             Assert.True(File.Exists(Output));
         }
 

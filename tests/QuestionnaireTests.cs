@@ -6,6 +6,8 @@ namespace UniExpComponents.Tests
 {
     public class QuestionnaireTests : Master
     {
+        private Form Shown;
+
         /// <summary>
         /// Answers the open QuestionnaireForm once it is shown: the second option of each choice, "42" for each typed answer, then OK
         /// </summary>
@@ -15,7 +17,7 @@ namespace UniExpComponents.Tests
             t.Tick += (s, e) =>
             {
                 t.Stop();
-                Form f = Application.OpenForms.OfType<QuestionnaireForm>().Single();
+                Form f = Shown = Application.OpenForms.OfType<QuestionnaireForm>().Single();
                 foreach (Panel p in f.Controls.OfType<Panel>())
                     if (p.Controls[0] is TextBox)
                         p.Controls[0].Text = "42";
@@ -31,7 +33,8 @@ namespace UniExpComponents.Tests
         {
             c.GlobalVariables["ParticipantID"] = "P1";
             AnswerWhenShown();
-            Assert.Equal("Mood:2;Tiredness:2;Comment:42", c.PerformAction("ActionCommand:LaunchQuestionnaire;Source:questionnaire.txt;ActionID:Q1"));
+            Assert.Equal("Mood:2;Tiredness:2;Comment:42", c.PerformAction("ActionCommand:LaunchQuestionnaire;Source:questionnaire.txt;LayoutWidth:500;RightMargin:30;ActionID:Q1"));
+            Assert.All(Shown.Controls.OfType<Panel>(), p => Assert.Equal(500, p.Width));
             Received.ReadLine();
             Assert.Equal("[FOR_MASTER][Master]WriteLog#<Mood>Init:DateTime\tParticipantID\tSessionID\tConditionID\tTrialID\tActionID\tMood\tTiredness\tComment\tScore", Received.ReadLine());
             Assert.Matches("^\\[FOR_MASTER\\]\\[Master\\]WriteLog#<Mood>[^\t]+\tP1\t\t\t\tQ1\t2\t2\t42\t4$", Received.ReadLine());
