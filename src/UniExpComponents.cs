@@ -155,8 +155,9 @@ namespace UniExpComponents
                                 string Arguments = "";
                                 if (FileToStart.Contains("exe "))
                                 {
-                                    Arguments = FileToStart.Substring(FileToStart.IndexOf("exe ") + "exe ".Length);
-                                    FileToStart = FileToStart.Substring(0, FileToStart.IndexOf("exe ") + "exe ".Length);
+                                    int ArgumentsStart = FileToStart.IndexOf("exe ") + "exe ".Length;
+                                    Arguments = FileToStart.Substring(ArgumentsStart);
+                                    FileToStart = FileToStart.Substring(0, ArgumentsStart);
                                 }
                                 FileToStart = FileToStart.Trim();
 
@@ -280,7 +281,7 @@ namespace UniExpComponents
                 while (!GlobalVariables.ContainsKey(k))
                 {
                     Thread.Sleep(100);
-                    if (GlobalVariables.ContainsKey("StopAll") && (GlobalVariables["StopAll"] == "Yes"))
+                    if (StopAll)
                         return;
                 }
                 string s = Condition[k];
