@@ -77,21 +77,21 @@ namespace UniExpComponents
 
         private void OnTick(object sender, EventArgs e)
         {
-            double Left = Duration - (DateTime.Now - Start).TotalSeconds;
+            double SecondsLeft = Duration - (DateTime.Now - Start).TotalSeconds;
             if (!IsTimer)
             {
-                if ((Duration >= 0) && (Left <= 0))
+                if ((Duration >= 0) && (SecondsLeft <= 0))
                     Close();
                 return;
             }
-            if (Left <= 0)
+            if (SecondsLeft <= 0)
                 Result = "Yes";
             else if ((EndConditions.Count > 0) && MyTools.AnyConditionHolds(GlobalVariables, EndConditions, Start))
                 Result = "No";
             else if (Bar != null)
-                Bar.Value = (int)(1000 * Left / Duration);
+                Bar.Value = (int)(1000 * SecondsLeft / Duration);
             else
-                Message.Text = Math.Ceiling(Left).ToString();
+                Message.Text = Math.Ceiling(SecondsLeft).ToString();
             if (Result != "")
                 Close();
         }

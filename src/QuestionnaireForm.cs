@@ -36,10 +36,10 @@ namespace UniExpComponents
             Font = new Font(FontName, FontSize);
             Text = Questionnaire.Name;
             AutoScrollMargin = new Size(RightMargin, 0);
-            int Top = LineSpacing;
+            int NextTop = LineSpacing;
             foreach (Dictionary<string, string> Q in Questionnaire.Questions)
             {
-                Label L = new Label { Text = Q["Question"], Left = LeftMargin, Top = Top, Width = LayoutWidth };
+                Label L = new Label { Text = Q["Question"], Left = LeftMargin, Top = NextTop, Width = LayoutWidth };
                 L.Height = TextRenderer.MeasureText(L.Text, Font, new Size(LayoutWidth, 0), TextFormatFlags.WordBreak).Height;
                 Panel P = new Panel { Left = LeftMargin, Top = L.Bottom + LineSpacing, Width = LayoutWidth };
                 if (Q.ContainsKey("Options"))
@@ -51,9 +51,9 @@ namespace UniExpComponents
                 Controls.Add(L);
                 Controls.Add(P);
                 Answers.Add(P);
-                Top = P.Bottom + LineSpacing;
+                NextTop = P.Bottom + LineSpacing;
             }
-            Button OK = new Button { Text = "OK", Left = LeftMargin, Top = Top, AutoSize = true };
+            Button OK = new Button { Text = "OK", Left = LeftMargin, Top = NextTop, AutoSize = true };
             OK.Click += OKClick;
             Controls.Add(OK);
         }
