@@ -89,7 +89,7 @@ namespace UniExpComponents
             else if ((EndConditions.Count > 0) && MyTools.AnyConditionHolds(GlobalVariables, EndConditions, Start))
                 Result = "No";
             else if (Bar != null)
-                Bar.Value = (int)(1000 * SecondsLeft / Duration);
+                Bar.Value = (int)(Bar.Maximum * SecondsLeft / Duration);
             else
                 Message.Text = Math.Ceiling(SecondsLeft).ToString();
             if (Result != "")
